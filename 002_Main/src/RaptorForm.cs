@@ -1301,17 +1301,17 @@ public class RaptorForm : Form {
 		//Get applicatoin install path
 		String lsPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
 		
-		//For versions of .Net before 1.1 remove the file protocol from the beginning of the directory.
-		lsPath = lsPath.Replace("file:\\", "");
+		//Remove the file protocol from the beginning of the directory ("file:\\" on Windows, "file:" under Mono).
+		lsPath = lsPath.Replace("file:\\", "").Replace("file:", "");
 		
 		return lsPath;
 	}
 	
 	private String GetFullPath(String fsOutput){
 		String lsFullPath = fsOutput;
-		Regex rePath = new Regex("^[A-Za-z]:");
-		// Only a drive-letter start such as "D:" counts as absolute; anything else is placed under
-		// the install folder.
+		Regex rePath = new Regex("^([A-Za-z]:|/)");
+		// Only a drive-letter start such as "D:", or a root "/", counts as absolute; anything else
+		// is placed under the install folder.
 		if(!rePath.IsMatch(fsOutput)){
 			lsFullPath = GetRootPath() + "\\" + lsFullPath;
 		}

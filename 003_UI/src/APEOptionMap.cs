@@ -13,7 +13,9 @@ namespace UI
 		public static string TYPE = "APEoptions";
 
 		public APEOptionMap()
-		{}
+		{
+			SetDefaults();
+		}
 
 		public APEOptionMap(XmlElement foElement)
 			: base(foElement)

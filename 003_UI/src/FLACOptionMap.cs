@@ -14,7 +14,9 @@ namespace UI
 
 
 		public FLACOptionMap()
-		{}
+		{
+			SetDefaults();
+		}
 
 		public FLACOptionMap(XmlElement foElement)
 			: base(foElement)

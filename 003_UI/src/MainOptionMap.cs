@@ -49,7 +49,7 @@ namespace UI
 			this[WEBADDR]		= "us.freedb.org";
 			this[OUTDIR]		= "Output";
 			this[QUERYCDDB]	= "true";
-			this[CREATEDIR]			= "false";
+			this[CREATEDIR]			= "%T";
 			this[DEFAULTOUT]		= "MP3";
 		}
 	}

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using RaptorAudio.UI;
+using UI;
 using RaptorAudio.Lame;
 
 namespace RaptorAudio.OggVorbis
@@ -108,6 +108,9 @@ namespace RaptorAudio.OggVorbis
 		public override void Close()
 		{
 			ogg_encDll.vorbis_encoder_deinit( moVInfo, ref moOutBuffer );
+			byte[] lbyBuff = new byte [moOutBuffer.size];
+			Marshal.Copy ( moOutBuffer.data, lbyBuff, 0, moOutBuffer.size );
+			base.Write ( lbyBuff );
 			base.Close();
 
 		}

@@ -28,7 +28,7 @@ namespace RaptorAudio.ape
             foSettings.compressionLevel = getCompressionLevel(foOptions);
 
             // A zero handle makes Write and Close skip every encoder call.
-            moEncoder = ape_encDll.APE_encoder_init(Encoding.Unicode.GetBytes(fsFileName), foSettings);
+            moEncoder = ape_encDll.APE_encoder_init(Encoding.Unicode.GetBytes(fsFileName + "\0"), foSettings);
         }
 
         public override void Close(bool fboolCancel)
@@ -59,12 +59,12 @@ namespace RaptorAudio.ape
         private void createTags()
         {
             // Tags are written by file name after encoding, never through the encoder handle.
-            IntPtr foTag = ape_encDll.APE_tagwriter_init(Encoding.Unicode.GetBytes(msFileName));
+            IntPtr foTag = ape_encDll.APE_tagwriter_init(Encoding.Unicode.GetBytes(msFileName + "\0"));
 
             //add fields
-            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_TITLE), Encoding.Unicode.GetBytes(moID3Tag.Title)); 
-            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ARTIST), Encoding.Unicode.GetBytes(moID3Tag.Artist));
-            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ALBUM),  Encoding.Unicode.GetBytes(moID3Tag.Album));
+            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_TITLE + "\0"), Encoding.Unicode.GetBytes(moID3Tag.Title + "\0")); 
+            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ARTIST + "\0"), Encoding.Unicode.GetBytes(moID3Tag.Artist + "\0"));
+            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ALBUM + "\0"),  Encoding.Unicode.GetBytes(moID3Tag.Album + "\0"));
 
             //finish writing
             ape_encDll.APE_tagwriter_deinit(foTag);

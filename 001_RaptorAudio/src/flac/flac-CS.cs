@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using RaptorAudio.Lame;
-using RaptorAudio.UI;
+using UI;
 
 namespace RaptorAudio.flac
 {
@@ -95,8 +95,11 @@ namespace RaptorAudio.flac
 				flac_encDll.FLAC_encoder_replaceHeader ( moEncoder, moBufHandle.AddrOfPinnedObject() );
 				base.Seek(0, SeekOrigin.Begin);
 				base.Write( flac_encDll.getEncodedBuffer ( moBufHandle ) );
+				base.Seek(0, SeekOrigin.End);
 			}
+			// The end of encoding gives the last frame, which ends the file.
 			flac_encDll.FLAC_encoder_deinit ( moEncoder, moBufHandle.AddrOfPinnedObject() );
+			base.Write( flac_encDll.getEncodedBuffer ( moBufHandle ) );
 			base.Close();
 		}
 		
