@@ -119,17 +119,17 @@ namespace UI
 
 
 		/// <summary>
-		/// Process.Start passes the URL to the shell, so the user's default browser or mail client
-		/// opens it.
+		/// xdg-open passes the URL to the desktop, so the user's default browser or mail client
+		/// opens it (Mono's own shell launch of a URL never reaches xdg-open).
 		/// </summary>
 		private void websiteClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-			Process.Start("http://www.audio-ripper.example/");
+			Process.Start("xdg-open", "http://www.audio-ripper.example/");
 		}
 
 		private void emailClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-			Process.Start("mailto:contact@audio-ripper.example");
+			Process.Start("xdg-open", "mailto:contact@audio-ripper.example");
 		}
 	}
 }

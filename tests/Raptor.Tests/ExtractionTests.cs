@@ -51,23 +51,10 @@ public class ExtractionTests
 		Harness.Click(foForm, "SetEncoderConfig");
 	}
 
-	private static T Find<T>(Control foParent, Func<T, bool> foTest) where T : Control
-	{
-		foreach (Control loControl in foParent.Controls)
-		{
-			if (loControl is T && foTest((T)loControl))
-				return (T)loControl;
-			T loFound = Find(loControl, foTest);
-			if (loFound != null)
-				return loFound;
-		}
-		return null;
-	}
-
 	private static void SetBitrate(Form foDialog, int fiIndex, bool fboolConstant)
 	{
-		Find<TrackBar>(foDialog, t => t.Maximum == 11).Value = fiIndex;
-		Find<CheckBox>(foDialog, c => true).Checked = fboolConstant;
+		Harness.Find<TrackBar>(foDialog, t => t.Maximum == 11).Value = fiIndex;
+		Harness.Find<CheckBox>(foDialog, c => true).Checked = fboolConstant;
 	}
 
 	/// <summary>
@@ -137,14 +124,14 @@ public class ExtractionTests
 		Assert.DoesNotContain("WARNING", lsInfo);
 		Assert.Contains("0m:02.000s", lsInfo);
 		AssertLossy(lsFile, "vorbis", "ogg");
-		string lsHigh = Extract("OGG", "ogg-9", f => Configure(f, d => Find<TrackBar>(d, t => t.Maximum == 9).Value = 9));
+		string lsHigh = Extract("OGG", "ogg-9", f => Configure(f, d => Harness.Find<TrackBar>(d, t => t.Maximum == 9).Value = 9));
 		Assert.True(new FileInfo(Path.Combine(lsHigh, "Track2.ogg")).Length > new FileInfo(Path.Combine(lsFolder, "Track2.ogg")).Length * 2);
 	}
 
 	[Fact]
 	public void FlacFilesAreLosslessTaggedAndFollowTheCompression()
 	{
-		string lsFolder = Extract("FLAC", "flac-0", f => Configure(f, d => Find<TrackBar>(d, t => t.Maximum == 8).Value = 0));
+		string lsFolder = Extract("FLAC", "flac-0", f => Configure(f, d => Harness.Find<TrackBar>(d, t => t.Maximum == 8).Value = 0));
 		string lsFile = Path.Combine(lsFolder, "Track2.flac");
 		Assert.Contains("ok", Harness.Run("flac", "-t \"" + lsFile + "\""));
 		Assert.Equal(Harness.Pcm(3, 2), Decode(lsFile));
@@ -152,7 +139,7 @@ public class ExtractionTests
 		Assert.Equal("Track2", loProbe["tag:title"]);
 		Assert.Equal("The Artist", loProbe["tag:artist"]);
 		Assert.Equal("The Album", loProbe["tag:album"]);
-		string lsBest = Extract("FLAC", "flac-8", f => Configure(f, d => Find<TrackBar>(d, t => t.Maximum == 8).Value = 8));
+		string lsBest = Extract("FLAC", "flac-8", f => Configure(f, d => Harness.Find<TrackBar>(d, t => t.Maximum == 8).Value = 8));
 		Assert.True(new FileInfo(Path.Combine(lsBest, "Track2.flac")).Length < new FileInfo(lsFile).Length);
 	}
 
@@ -177,7 +164,7 @@ public class ExtractionTests
 	[Fact]
 	public void ApeFilesHoldThePcmTheLevelAndAnApeTag()
 	{
-		string lsFolder = Extract("APE", "ape", f => Configure(f, d => Find<TrackBar>(d, t => t.Maximum == 4).Value = 4));
+		string lsFolder = Extract("APE", "ape", f => Configure(f, d => Harness.Find<TrackBar>(d, t => t.Maximum == 4).Value = 4));
 		byte[] lbyFile = File.ReadAllBytes(Path.Combine(lsFolder, "Track1.ape"));
 		Assert.Equal("APESTUB1", Encoding.ASCII.GetString(lbyFile, 0, 8));
 		Assert.Equal(5000, BitConverter.ToInt32(lbyFile, 20));

@@ -227,6 +227,22 @@ public static class Harness
 	}
 
 	/// <summary>
+	/// The first control under the parent of that type that passes the test.
+	/// </summary>
+	public static T Find<T>(Control foParent, Func<T, bool> foTest) where T : Control
+	{
+		foreach (Control loControl in foParent.Controls)
+		{
+			if (loControl is T && foTest((T)loControl))
+				return (T)loControl;
+			T loFound = Find(loControl, foTest);
+			if (loFound != null)
+				return loFound;
+		}
+		return null;
+	}
+
+	/// <summary>
 	/// Presses the dialog's button whose text is given.
 	/// </summary>
 	public static void Press(Control foParent, string fsText)
