@@ -126,6 +126,12 @@ public class ExtractionTests
 		AssertLossy(lsFile, "vorbis", "ogg");
 		string lsHigh = Extract("OGG", "ogg-9", f => Configure(f, d => Harness.Find<TrackBar>(d, t => t.Maximum == 9).Value = 9));
 		Assert.True(new FileInfo(Path.Combine(lsHigh, "Track2.ogg")).Length > new FileInfo(Path.Combine(lsFolder, "Track2.ogg")).Length * 2);
+		string lsConstant = Extract("OGG", "ogg-cbr", f => Configure(f, delegate(Form d)
+		{
+			Harness.Find<RadioButton>(d, r => r.Location.Y == 20).Checked = true;
+			SetBitrate(d, 8, true);
+		}));
+		Assert.Equal(192000, Bitrate(Path.Combine(lsConstant, "Track2.ogg")));
 	}
 
 	[Fact]
@@ -218,19 +224,21 @@ public class ExtractionTests
 	}
 
 	/// <summary>
-	/// Cancel, by the button or by closing the window, answered Yes while a long track is read.
+	/// Cancel, by the button or by closing the window, answered Yes while a long track is read:
+	/// no file and no encoder left.
 	/// </summary>
 	[Theory]
-	[InlineData("CancelClicked")]
-	[InlineData("Close")]
-	public void CancelStopsTheExtractionAndLeavesNoFile(string fsHow)
+	[InlineData("CancelClicked", "FLAC")]
+	[InlineData("Close", "M4A")]
+	[InlineData("CancelClicked", "WMA")]
+	public void CancelStopsTheExtractionAndLeavesNoFile(string fsHow, string fsType)
 	{
-		string lsFolder = Path.Combine(Harness.Work, "cancel-" + fsHow);
+		string lsFolder = Path.Combine(Harness.Work, "cancel-" + fsHow + fsType);
 		RaptorForm loForm = Harness.Open('E');
 		try
 		{
 			Harness.Get<OptionMap>(loForm, "moOptions")[MainOptionMap.OUTDIR] = lsFolder;
-			Harness.Get<ComboBox>(loForm, "moOutputTypes").Text = "FLAC";
+			Harness.Get<ComboBox>(loForm, "moOutputTypes").Text = fsType;
 			Harness.Tracks(loForm).Items[2].Checked = true;
 			Timer loTimer = new Timer();
 			loTimer.Interval = 100;
@@ -247,6 +255,7 @@ public class ExtractionTests
 			Harness.Call(loForm, "ExtractFilesClick");
 			Assert.Equal("Audio extraction canceled", Harness.Status(loForm));
 			Assert.Empty(Directory.GetFiles(lsFolder));
+			Assert.Empty(System.Diagnostics.Process.GetProcessesByName("ffmpeg"));
 			Assert.Equal(fsHow == "Close", loForm.IsDisposed || !loForm.Visible);
 		}
 		finally { Harness.Close(loForm); }

@@ -104,11 +104,12 @@ public static class Harness
 	}
 
 	/// <summary>
-	/// Starts the program's window on a drive, with its CDDB server at fsServer (a closed port on
-	/// this machine unless given) and AutoQuery as asked.
+	/// Starts the program's window on a drive, with the settings of a first start (no config.xml),
+	/// its CDDB server at fsServer (a closed port on this machine unless given) and AutoQuery as asked.
 	/// </summary>
 	public static RaptorForm Open(char fcDrive, string fsServer = null, bool fboolAutoQuery = false)
 	{
+		File.Delete(Path.Combine(Path.GetDirectoryName(typeof(RaptorForm).Assembly.Location), "config.xml"));
 		RaptorForm loForm = new RaptorForm();
 		OptionMap loOptions = Get<OptionMap>(loForm, "moOptions");
 		loOptions[MainOptionMap.WEBADDR] = fsServer == null ? "localhost:" + FreePort() : fsServer;
