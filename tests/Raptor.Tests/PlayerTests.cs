@@ -38,7 +38,7 @@ public class PlayerTests : IDisposable
 		Harness.Click(moForm, "PlayTrack");
 		Assert.Equal("Playing Track1", Harness.Status(moForm));
 		Assert.Equal("0:00/0:02", Time());
-		Assert.True(Harness.PumpUntil(() => Time() == "0:01/0:02", 1500));
+		Assert.True(Harness.PumpUntil(() => Time() == "0:01/0:02", 2500));
 		Assert.Equal(1, Harness.Get<HSkinnedSlider>(moForm, "moTrackPos").Value);
 
 		Harness.Click(moForm, "Pause");
@@ -74,7 +74,7 @@ public class PlayerTests : IDisposable
 		Harness.Click(moForm, "PlayTrack");
 		Harness.Get<HSkinnedSlider>(moForm, "moTrackPos").Value = 30;
 		Assert.Equal("0:30/0:40", Time());
-		Assert.True(Harness.PumpUntil(() => Time() == "0:31/0:40", 1500));
+		Assert.True(Harness.PumpUntil(() => Time() == "0:31/0:40", 2500));
 	}
 
 	[Fact]

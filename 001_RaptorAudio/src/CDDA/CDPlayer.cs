@@ -35,6 +35,8 @@ namespace RaptorAudio.CDDA
 			moHandler = foHandler;
 			mboolPaused = false;
 			moDrive.Device.PlayAudio(moDrive.TrackStart(fiTrack) + fiStartSeconds * VirtualDrive.FRAMESPERSECOND, moDrive.TrackEnd(fiTrack));
+			// The seconds are counted from this play's start.
+			moTimer.Stop();
 			moTimer.Start();
 		}
 
