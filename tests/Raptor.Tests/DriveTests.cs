@@ -49,7 +49,6 @@ public class DriveTests
 		try
 		{
 			Assert.Equal("No CD found", Harness.Status(loForm));
-			Harness.Open('G').Dispose();
 			ComboBox loDrives = Harness.Get<ComboBox>(loForm, "moCBDrives");
 			loDrives.SelectedIndex = loDrives.Items.IndexOf("Virtual CD-ROM (G:)");
 			Assert.Equal("Invalid Audio CD", Harness.Status(loForm));

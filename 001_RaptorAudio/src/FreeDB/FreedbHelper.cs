@@ -86,9 +86,9 @@ namespace RaptorFreeDB
 			Discid = lsParts[1];
 			if (lsParts.Length > 2)
 			{
-				int liSlash = lsParts[2].IndexOf(" / ");
-				Artist = liSlash < 0 ? lsParts[2] : lsParts[2].Substring(0, liSlash);
-				Title = liSlash < 0 ? lsParts[2] : lsParts[2].Substring(liSlash + 3);
+				string[] lsTitle = CDEntry.SplitTitle(lsParts[2]);
+				Artist = lsTitle[0];
+				Title = lsTitle[1];
 			}
 		}
 	}
@@ -133,18 +133,25 @@ namespace RaptorFreeDB
 			return moFields.ContainsKey(fsKey) ? (string)moFields[fsKey] : "";
 		}
 
+		/// <summary>
+		/// "Artist / Title" as the artist and the title; without the slash, both are the whole.
+		/// </summary>
+		internal static string[] SplitTitle(string fsTitle)
+		{
+			int liSlash = fsTitle.IndexOf(" / ");
+			if (liSlash < 0)
+				return new string[]{fsTitle, fsTitle};
+			return new string[]{fsTitle.Substring(0, liSlash), fsTitle.Substring(liSlash + 3)};
+		}
+
 		public string GetArtist()
 		{
-			string lsTitle = GetField("DTITLE");
-			int liSlash = lsTitle.IndexOf(" / ");
-			return liSlash < 0 ? lsTitle : lsTitle.Substring(0, liSlash);
+			return SplitTitle(GetField("DTITLE"))[0];
 		}
 
 		public string GetAlbumTitle()
 		{
-			string lsTitle = GetField("DTITLE");
-			int liSlash = lsTitle.IndexOf(" / ");
-			return liSlash < 0 ? lsTitle : lsTitle.Substring(liSlash + 3);
+			return SplitTitle(GetField("DTITLE"))[1];
 		}
 
 		public string GetGenre()
