@@ -47,8 +47,52 @@ namespace UtilityLibrary.WinControls
 	public class ListViewEx : ListView
 	{}
 
+	/// <summary>
+	/// A button that paints its own face: a raised one, or a bordered one when flat, its Image in
+	/// the middle and its Text centred on one line, drawn even when the line is taller than the room.
+	/// </summary>
 	public class ButtonEx : Button
-	{}
+	{
+		private bool mbPressed;
+
+		public ButtonEx()
+		{
+			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
+		}
+
+		protected override void OnPaint(PaintEventArgs foArgs)
+		{
+			Graphics loGraphics = foArgs.Graphics;
+			Rectangle loFace = ClientRectangle;
+			loGraphics.Clear(BackColor);
+			if (FlatStyle == FlatStyle.Flat)
+			{
+				if (mbPressed)
+					loGraphics.FillRectangle(SystemBrushes.ControlDark, loFace);
+				ControlPaint.DrawBorder(loGraphics, loFace, SystemColors.ControlDarkDark, ButtonBorderStyle.Solid);
+			}
+			else
+				ControlPaint.DrawButton(loGraphics, loFace, mbPressed ? ButtonState.Pushed : ButtonState.Normal);
+			if (Image != null)
+				loGraphics.DrawImage(Image, (Width - Image.Width) / 2, (Height - Image.Height) / 2, Image.Width, Image.Height);
+			TextRenderer.DrawText(loGraphics, Text, Font, loFace, Enabled ? ForeColor : SystemColors.GrayText,
+				TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoClipping);
+		}
+
+		protected override void OnMouseDown(MouseEventArgs foArgs)
+		{
+			mbPressed = foArgs.Button == MouseButtons.Left;
+			Invalidate();
+			base.OnMouseDown(foArgs);
+		}
+
+		protected override void OnMouseUp(MouseEventArgs foArgs)
+		{
+			mbPressed = false;
+			Invalidate();
+			base.OnMouseUp(foArgs);
+		}
+	}
 
 	/// <summary>
 	/// A horizontal slider drawn from a background image and the thumb images for up, under the

@@ -1,5 +1,5 @@
 #!/bin/sh
-# Starts Raptor Audio with its stand-ins: builds it, starts the CDDB server stand-in on
+# Starts the program with its stand-ins: builds it, starts the CDDB server stand-in on
 # localhost:8880 (config.xml points the program at it), an Xvfb display :99 when no display is set,
 # and puts the xdg-open stand-in on PATH. The virtual drives are the folders of stubs/cdrom
 # (or $RAPTOR_CDROM); drive E is made empty if there is none.

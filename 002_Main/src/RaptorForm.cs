@@ -365,7 +365,7 @@ public class RaptorForm : Form {
 	        moProgress.Size = new System.Drawing.Size(100, 8);
 	        moProgress.TabIndex = 7;
 			
-			moTrackTime = WindowUtil.CreateLabel(new Point(215,30),"",new Size(50,10),4);
+			moTrackTime = WindowUtil.CreateLabel(new Point(215,30),"",new Size(50,12),4);
 			moTrackTime.Visible = false;
 			moTrackTime.Font = INFOFONT;
 			
@@ -458,7 +458,6 @@ public class RaptorForm : Form {
 			moTracks.AfterLabelEdit+= new LabelEditEventHandler(EditTrack);
 			moTracks.ContextMenu = moListViewRClick;
 	        this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-	        this.ClientSize = new System.Drawing.Size(550, 450);
 	        
 	        this.Controls.Add(moGBCDCtrls);
 			this.Controls.Add(moStatus);
@@ -470,6 +469,7 @@ public class RaptorForm : Form {
 			this.BackColor = WindowUtil.BACKCOLOR;
 			
 	        this.FormBorderStyle = FormBorderStyle.FixedSingle;
+	        this.ClientSize = new System.Drawing.Size(550, 450);
 	        this.MaximizeBox = false;
 	        this.Name = "MainWindow";
 	        this.Text = "Raptor Audio";
@@ -753,6 +753,9 @@ public class RaptorForm : Form {
     private void ToolBarClicked(object foSender, ToolBarButtonClickEventArgs foEventArgs) {
 		switch (moToolBar.Buttons.IndexOf(foEventArgs.Button)) {
 			case 0:
+				// Mono's toolbar holds the mouse until this handler returns; let it go, so that the
+				// Cancel button and the window's close reach the form while the tracks are read.
+				moToolBar.Capture = false;
 				ExtractFilesClick();
 				break;
 			case 1:

@@ -224,8 +224,8 @@ public class ExtractionTests
 	}
 
 	/// <summary>
-	/// Cancel, by the button or by closing the window, answered Yes while a long track is read:
-	/// no file and no encoder left.
+	/// Cancel, by the button or by closing the window, answered Yes while a long track that the
+	/// toolbar started is read: the toolbar lets the mouse go, and no file and no encoder are left.
 	/// </summary>
 	[Theory]
 	[InlineData("CancelClicked", "FLAC")]
@@ -240,11 +240,14 @@ public class ExtractionTests
 			Harness.Get<OptionMap>(loForm, "moOptions")[MainOptionMap.OUTDIR] = lsFolder;
 			Harness.Get<ComboBox>(loForm, "moOutputTypes").Text = fsType;
 			Harness.Tracks(loForm).Items[2].Checked = true;
+			ToolBar loToolBar = Harness.Get<ToolBar>(loForm, "moToolBar");
+			bool lboolHeld = true;
 			Timer loTimer = new Timer();
 			loTimer.Interval = 100;
 			loTimer.Tick += delegate
 			{
 				loTimer.Stop();
+				lboolHeld = loToolBar.Capture;
 				Harness.OnDialog(d => Harness.Press(d, "Yes"));
 				if (fsHow == "Close")
 					loForm.Close();
@@ -252,7 +255,9 @@ public class ExtractionTests
 					Harness.Click(loForm, fsHow);
 			};
 			loTimer.Start();
-			Harness.Call(loForm, "ExtractFilesClick");
+			loToolBar.Capture = true;
+			Harness.Call(loForm, "ToolBarClicked", loToolBar, new ToolBarButtonClickEventArgs(loToolBar.Buttons[0]));
+			Assert.False(lboolHeld);
 			Assert.Equal("Audio extraction canceled", Harness.Status(loForm));
 			Assert.Empty(Directory.GetFiles(lsFolder));
 			Assert.Empty(System.Diagnostics.Process.GetProcessesByName("ffmpeg"));

@@ -38,6 +38,8 @@ public class PlayerTests : IDisposable
 		Harness.Click(moForm, "PlayTrack");
 		Assert.Equal("Playing Track1", Harness.Status(moForm));
 		Assert.Equal("0:00/0:02", Time());
+		Label loTime = Harness.Get<Label>(moForm, "moTrackTime");
+		Assert.True(loTime.Height >= loTime.Font.Height, "the time label holds a line of its font");
 		Assert.True(Harness.PumpUntil(() => Time() == "0:01/0:02", 2500));
 		Assert.Equal(1, Harness.Get<HSkinnedSlider>(moForm, "moTrackPos").Value);
 

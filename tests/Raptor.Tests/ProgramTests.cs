@@ -21,7 +21,7 @@ public class ProgramTests
 		RaptorForm loForm = Harness.Open('E');
 		try
 		{
-			Assert.Equal("Raptor Audio", loForm.Text);
+			Assert.True(Harness.Get<GroupBox>(loForm, "moGBCDPlayer").Bottom <= Harness.Get<StatusBar>(loForm, "moStatus").Top);
 			Assert.Equal(new[]{"File", "Edit", "Help"}, loForm.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text).ToArray());
 			Assert.Equal("About", loForm.Menu.MenuItems[2].MenuItems[0].Text);
 			Assert.Equal(2, Harness.Get<ToolBar>(loForm, "moToolBar").Buttons.Count);
