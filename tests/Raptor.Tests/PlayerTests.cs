@@ -53,7 +53,7 @@ public class PlayerTests : IDisposable
 
 		Harness.Click(moForm, "StopTrack");
 		Assert.Equal("CD Ready", Harness.Status(moForm));
-		Assert.False(Harness.Get<Label>(moForm, "moTrackTime").Visible);
+		Assert.False(loTime.Visible);
 	}
 
 	[Fact]
