@@ -593,8 +593,10 @@ public class RaptorForm : Form {
 							mboolFailedCDDB = false;
 						}					    
 					}
-				} else
+				} else {
 					moStatus.Text = "No CD found";
+					mboolIsValidCD = false;
+				}
 			} else
 				moStatus.Text = "CD drive could not be opened";
 			
@@ -616,6 +618,7 @@ public class RaptorForm : Form {
 		} else {
 			ResetAlbumInfo();
 			moDrive.EjectCD();
+			mboolIsValidCD = false;
 			RefreshView();
 		}
     }
@@ -789,7 +792,7 @@ public class RaptorForm : Form {
 					moWriter = GetNewWriter(lsOutputFile, moTracks.CheckedItems[i].Text);
 				
 					try{
-						moStatus.Text = string.Format("Writing " + GetMaxString(lsFullFileName, 60));
+						moStatus.Text = string.Format("Writing {0}", GetMaxString(lsFullFileName, 60));
 						RefreshView();
 					
 						DateTime loStartTime = DateTime.Now;
@@ -878,6 +881,7 @@ public class RaptorForm : Form {
 		ResetAlbumInfo();
 		moProgress.Value = 0;
 		moStatus.Text = "CD Removed";
+		mboolIsValidCD = false;
 		//Fix combobox if a drive is inserted
 		RefreshDriveList(moCBDrives.SelectedIndex);
         RefreshView();
@@ -1217,7 +1221,17 @@ public class RaptorForm : Form {
 			return 0;
 		}
 		CDEntry loEntry = default(CDEntry);
-		lsCode = loHelper.Read(loResult, ref loEntry);
+		// Code 210 brings the entry; a failed or refused read counts as a failed query.
+		try{
+			lsCode = loHelper.Read(loResult, ref loEntry);
+		}catch(Exception e){
+			lsCode = e.Message;
+		}
+		if (lsCode != "210") {
+			mboolFailedCDDB = true;
+			moStatus.Text = "Unable to query CDDB";
+			return 0;
+		}
 
 		moArtistName.Text = loEntry.GetArtist();
 		moAlbumName.Text = loEntry.GetAlbumTitle();

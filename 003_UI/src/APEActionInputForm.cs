@@ -66,13 +66,16 @@ namespace UI
 		}
 
 		/// <summary>
-		/// SetDefaults writes straight into the shared map, so the defaults stay even if Cancel is
-		/// pressed next.
+		/// The defaults are shown from a new map of the same kind, so the shared map takes them
+		/// only on OK and keeps its own values if Cancel is pressed next.
 		/// </summary>
 		protected void Default_Clicked(object foSender, EventArgs foEventArgs)
 		{
+			OptionMap loOptions = moOptions;
+			moOptions = (OptionMap)Activator.CreateInstance(loOptions.GetType());
 			moOptions.SetDefaults();
 			this.SetControls();
+			moOptions = loOptions;
 		}
 
 	}

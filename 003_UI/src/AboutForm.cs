@@ -74,7 +74,7 @@ namespace UI
 			// Raptor title
 			//
 			moTitle = WindowUtil.CreateLabel(new System.Drawing.Point(50, 12), "Raptor Audio", new System.Drawing.Size(150, 22), 0);
-			moTitle.Font = new System.Drawing.Font("VerdanaBold", 20);
+			moTitle.Font = new System.Drawing.Font("Verdana", 20, System.Drawing.FontStyle.Bold);
 			// 
 			// Email Raptor
 			// 

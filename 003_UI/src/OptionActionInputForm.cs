@@ -133,6 +133,7 @@ namespace UI
 			if (oFolderBrowserDialog.ShowDialog() == DialogResult.OK)
 				((TextBox)moControlMapping[MainOptionMap.OUTDIR]).Text	= 
 					oFolderBrowserDialog.SelectedPath;
+			oFolderBrowserDialog.Dispose();
 		}
 
 		protected void Cancel_Clicked(object foSender, System.EventArgs foEventArgs)

@@ -26,16 +26,26 @@ public class CddbTests : IDisposable
 		loDrive.Open('M');
 		loDrive.Refresh();
 		msDiscId = loDrive.GetCDDBQuery().Split(' ')[0];
+		moServer = Serve("stubs/cddb_server.py", out msServer);
+	}
+
+	/// <summary>
+	/// Starts the python program with the port and the entries' folder; gives the server's address.
+	/// </summary>
+	private Process Serve(string fsProgram, out string fsServer)
+	{
 		int liPort = Harness.FreePort();
-		msServer = "localhost:" + liPort;
-		ProcessStartInfo loInfo = new ProcessStartInfo("python3", "\"" + Path.Combine(Harness.Repo, "stubs/cddb_server.py") + "\" --port " + liPort + " --dir \"" + msEntries + "\"");
+		fsServer = "localhost:" + liPort;
+		ProcessStartInfo loInfo = new ProcessStartInfo("python3", fsProgram + " --port " + liPort + " --dir \"" + msEntries + "\"");
 		loInfo.UseShellExecute = false;
-		moServer = Process.Start(loInfo);
+		loInfo.WorkingDirectory = Harness.Repo;
+		Process loServer = Process.Start(loInfo);
 		Assert.True(Harness.PumpUntil(delegate
 		{
 			try { new TcpClient("localhost", liPort).Close(); return true; }
 			catch (SocketException) { return false; }
 		}, 10000));
+		return loServer;
 	}
 
 	public void Dispose()
@@ -115,14 +125,23 @@ public class CddbTests : IDisposable
 	}
 
 	/// <summary>
-	/// No entry for the disc, or no server listening: the tracks keep their own names.
+	/// No entry for the disc, no server listening, or a server that finds the entry but answers
+	/// its read with an error: the tracks keep their own names.
 	/// </summary>
 	[Theory]
-	[InlineData(true)]
-	[InlineData(false)]
-	public void AFailedQuerySaysSoAndListsTheTracks(bool fboolServer)
+	[InlineData("no entry")]
+	[InlineData("no server")]
+	[InlineData("read error")]
+	public void AFailedQuerySaysSoAndListsTheTracks(string fsCase)
 	{
-		RaptorForm loForm = Harness.Open('M', fboolServer ? msServer : null);
+		string lsServer = fsCase == "no server" ? null : msServer;
+		if (fsCase == "read error")
+		{
+			Entry("rock", msDiscId, "The Band / The Record", "Opening", "Closing");
+			moServer.Kill();
+			moServer = Serve("-c \"import runpy,sys;m=runpy.run_path('stubs/cddb_server.py');m['Handler'].do_GET.__globals__['read']=lambda *a:'403 Database entry is corrupt\\r\\n';s=m['HTTPServer'](('127.0.0.1',int(sys.argv[2])),m['Handler']);s.folder=sys.argv[4];s.serve_forever()\"", out lsServer);
+		}
+		RaptorForm loForm = Harness.Open('M', lsServer);
 		try
 		{
 			Harness.Call(loForm, "queryCDDBClick");

@@ -42,14 +42,19 @@ public class DriveTests
 		finally { Harness.Close(loForm); }
 	}
 
+	/// <summary>
+	/// Each is chosen after a disc that was ready: the player is disabled with that disc gone.
+	/// </summary>
 	[Fact]
 	public void AnEmptyDriveAndADataDiscAreSaidSo()
 	{
-		RaptorForm loForm = Harness.Open('F');
+		RaptorForm loForm = Harness.Open('E');
 		try
 		{
-			Assert.Equal("No CD found", Harness.Status(loForm));
 			ComboBox loDrives = Harness.Get<ComboBox>(loForm, "moCBDrives");
+			loDrives.SelectedIndex = loDrives.Items.IndexOf("Virtual CD-ROM (F:)");
+			Assert.Equal("No CD found", Harness.Status(loForm));
+			Assert.False(Harness.Get<GroupBox>(loForm, "moGBCDPlayer").Enabled);
 			loDrives.SelectedIndex = loDrives.Items.IndexOf("Virtual CD-ROM (G:)");
 			Assert.Equal("Invalid Audio CD", Harness.Status(loForm));
 			Assert.Empty(Harness.Tracks(loForm).Items);
@@ -65,6 +70,7 @@ public class DriveTests
 		{
 			Harness.Click(loForm, "Eject_Click");
 			Assert.Empty(Harness.Tracks(loForm).Items);
+			Assert.False(Harness.Get<GroupBox>(loForm, "moGBCDPlayer").Enabled);
 			Assert.True(Harness.Get<CDDrive>(loForm, "moDrive").IsEjected());
 			Harness.Pump(1200);
 			Harness.Click(loForm, "Eject_Click");
@@ -101,6 +107,7 @@ public class DriveTests
 			File.Delete(Harness.Track('H', 1));
 			Assert.True(Harness.PumpUntil(() => Harness.Status(loForm) == "CD Removed", 3000));
 			Assert.Empty(Harness.Tracks(loForm).Items);
+			Assert.False(Harness.Get<GroupBox>(loForm, "moGBCDPlayer").Enabled);
 		}
 		finally { Harness.Close(loForm); }
 	}

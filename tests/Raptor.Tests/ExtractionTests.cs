@@ -5,6 +5,11 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Main;
+using RaptorAudio;
+using RaptorAudio.ape;
+using RaptorAudio.flac;
+using RaptorAudio.Lame;
+using RaptorAudio.OggVorbis;
 using UI;
 using Xunit;
 
@@ -71,12 +76,16 @@ public class ExtractionTests
 	}
 
 	/// <summary>
-	/// The file's audio decoded by ffmpeg to 16-bit stereo PCM.
+	/// The file's audio decoded by ffmpeg (Vorbis by oggdec, as ffmpeg leaves out its last frames)
+	/// to 16-bit stereo PCM.
 	/// </summary>
 	private static byte[] Decode(string fsFile)
 	{
 		string lsRaw = fsFile + ".raw";
-		Harness.Run("ffmpeg", "-v error -i \"" + fsFile + "\" -f s16le -ac 2 -ar 44100 -y \"" + lsRaw + "\"");
+		if (fsFile.EndsWith(".ogg"))
+			Harness.Run("oggdec", "-Q -R -o \"" + lsRaw + "\" \"" + fsFile + "\"");
+		else
+			Harness.Run("ffmpeg", "-v error -i \"" + fsFile + "\" -f s16le -ac 2 -ar 44100 -y \"" + lsRaw + "\"");
 		return File.ReadAllBytes(lsRaw);
 	}
 
@@ -193,6 +202,30 @@ public class ExtractionTests
 		Assert.Equal("The Album", loItems["Album"]);
 	}
 
+	/// <summary>
+	/// A writer handed a buffer with noise before index and after count encodes the count bytes
+	/// from index alone (Vorbis within its loss).
+	/// </summary>
+	[Theory]
+	[InlineData("ogg", 400)]
+	[InlineData("flac", 0)]
+	[InlineData("ape", 0)]
+	public void WritersEncodeOnlyTheBytesFromIndexToCount(string fsType, int fiTolerance)
+	{
+		string lsFile = Path.Combine(Harness.Work, "part." + fsType);
+		byte[] lbyPcm = Harness.Pcm(1, 1), lbyBuffer = new byte[lbyPcm.Length * 2];
+		new Random(1).NextBytes(lbyBuffer);
+		Array.Copy(lbyPcm, 0, lbyBuffer, 44100, lbyPcm.Length);
+		AudioWriter loWriter = fsType == "ogg" ? new VorbisWriter(File.Create(lsFile), new ID3v2(), new OGGOptionMap())
+			: fsType == "flac" ? (AudioWriter)new flacWriter(File.Create(lsFile), new ID3v2(), new FLACOptionMap())
+			: new apeWriter(lsFile, new ID3v2(), new APEOptionMap());
+		loWriter.Write(lbyBuffer, 44100, lbyPcm.Length);
+		loWriter.Close(false);
+		byte[] lbyOut = fsType == "ape" ? File.ReadAllBytes(lsFile).Skip(24).Take(lbyPcm.Length).ToArray() : Decode(lsFile);
+		Assert.Equal(lbyPcm.Length, lbyOut.Length);
+		Assert.InRange(Enumerable.Range(0, lbyOut.Length / 2).Max(i => Math.Abs(BitConverter.ToInt16(lbyOut, i * 2) - BitConverter.ToInt16(lbyPcm, i * 2))), 0, fiTolerance);
+	}
+
 	[Fact]
 	public void ThePatternBuildsFoldersAndFileNamesLoseWhatAPathCannotHold()
 	{
@@ -201,9 +234,9 @@ public class ExtractionTests
 			Harness.Get<OptionMap>(f, "moOptions")[MainOptionMap.CREATEDIR] = "%A\\%L/%Y %T";
 			Harness.Get<TextBox>(f, "moArtistName").Text = "AC/DC";
 			Harness.Get<TextBox>(f, "moAlbumYear").Text = "..";
-			Harness.Tracks(f).Items[0].Text = "What? \"Now\"";
+			Harness.Tracks(f).Items[0].Text = "What? {\"Now\"}";
 		});
-		Assert.True(File.Exists(Path.Combine(lsFolder, "AC DC/The Album/   What   Now .wav")));
+		Assert.True(File.Exists(Path.Combine(lsFolder, "AC DC/The Album/   What  { Now }.wav")));
 	}
 
 	[Fact]

@@ -118,8 +118,10 @@ namespace RaptorAudio.OggVorbis
 		//used to encode a block of input data
 		public override void Write(byte[] buffer, int index, int count)
 		{
-			//encode a single chunk of data
-			ogg_encDll.vorbis_encode_chunk ( moVInfo, buffer, buffer.Length, ref moOutBuffer );
+			//encode a single chunk of data: the count bytes from index
+			byte[] lbyChunk = new byte [count];
+			Array.Copy ( buffer, index, lbyChunk, 0, count );
+			ogg_encDll.vorbis_encode_chunk ( moVInfo, lbyChunk, count, ref moOutBuffer );
 
 			//called to copy compressed bytes out
 			byte[] lbyBuff = new byte [moOutBuffer.size];

@@ -47,9 +47,14 @@ namespace RaptorAudio.ape
 
         public override void Write(byte[] foBuffer, int fiIndex, int fiCount)
         {
-            // Without an encoder handle, incoming data is dropped silently.
+            // Without an encoder handle, incoming data is dropped silently. The encoder takes the
+            // fiCount bytes from fiIndex.
             if (this.moEncoder != IntPtr.Zero) 
-                ape_encDll.APE_encode_chunk(moEncoder, foBuffer, fiCount);
+            {
+                byte[] lbyChunk = new byte[fiCount];
+                Array.Copy(foBuffer, fiIndex, lbyChunk, 0, fiCount);
+                ape_encDll.APE_encode_chunk(moEncoder, lbyChunk, fiCount);
+            }
         }
         public override void Write(byte[] foBuffer)
         {

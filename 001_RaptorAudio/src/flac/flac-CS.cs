@@ -105,8 +105,10 @@ namespace RaptorAudio.flac
 		
 		public override void Write(byte[] buffer, int index, int count)
 		{
-			//encode a single chunk of data
-			Int32[] loChunk = flac_encDll.getInt32Array(buffer);
+			//encode a single chunk of data: the count bytes from index
+			byte[] lbyChunk = new byte [count];
+			Array.Copy ( buffer, index, lbyChunk, 0, count );
+			Int32[] loChunk = flac_encDll.getInt32Array(lbyChunk);
 			// Passes the sample count, so 4096 input bytes become 2048 samples.
 			flac_encDll.FLAC_encode_chunk ( moEncoder, loChunk, loChunk.Length, moBufHandle.AddrOfPinnedObject() );
 			base.Write( flac_encDll.getEncodedBuffer ( moBufHandle ) );
