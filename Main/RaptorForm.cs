@@ -717,7 +717,7 @@ public class RaptorForm : Form {
     /// </summary>
     private String GetOutputPath(String fsTrackName){
     	String lsPath = (String)moOptions[MainOptionMap.OUTDIR];
-    	String lsOutputDir = (String)moOptions[MainOptionMap.CREATEDIR];
+    	String lsOutputDir = (String)moOptions[MainOptionMap.OUTPUTFORMAT];
     	String lsSubPath = null;
     	String lsFile = null;
     	

@@ -15,12 +15,12 @@ namespace UI
 		/// </summary>
 		public static string OUTDIR				= "OurDir";
 		public static string QUERYCDDB			= "QueryCDDB";
-		public static string CREATEDIR			= "CreateDir";
+		public static string OUTPUTFORMAT		= "CreateDir";
 		public static string DEFAULTOUT			= "DefaultOut";
 		public static string TYPE				= "mainoptions";
   
 		public static String[] FIELDS = new String[] 
-		{ WEBADDR, OUTDIR, QUERYCDDB, CREATEDIR, DEFAULTOUT };
+		{ WEBADDR, OUTDIR, QUERYCDDB, OUTPUTFORMAT, DEFAULTOUT };
 		
 		public MainOptionMap() : base()
 		{
@@ -49,7 +49,7 @@ namespace UI
 			this[WEBADDR]		= "us.freedb.org";
 			this[OUTDIR]		= "Output";
 			this[QUERYCDDB]	= "true";
-			this[CREATEDIR]			= "%T";
+			this[OUTPUTFORMAT]		= "%T";
 			this[DEFAULTOUT]		= "MP3";
 		}
 	}

@@ -44,7 +44,7 @@ namespace UI
 				WindowUtil.CreateTextBox(
 				new System.Drawing.Point(140, 48), "Output Directory",
 				new System.Drawing.Size(200, 16), FlatStyle.Flat));
-			moControlMapping.Add(MainOptionMap.CREATEDIR,
+			moControlMapping.Add(MainOptionMap.OUTPUTFORMAT,
 				WindowUtil.CreateTextBox(
 				new System.Drawing.Point(140, 58), "Output Format",
 				new System.Drawing.Size(200, 16), FlatStyle.Flat));
@@ -80,7 +80,7 @@ namespace UI
 				new Control[] 
 				{ 
 					oOutputNote,
-					(Control)this.moControlMapping[MainOptionMap.CREATEDIR],
+					(Control)this.moControlMapping[MainOptionMap.OUTPUTFORMAT],
 					WindowUtil.CreateLabel(
 						new System.Drawing.Point(7, 62),
 						"Output Format:",

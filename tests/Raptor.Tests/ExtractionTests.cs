@@ -231,7 +231,7 @@ public class ExtractionTests
 	{
 		string lsFolder = Extract("WAV", "pattern", delegate(RaptorForm f)
 		{
-			Harness.Get<OptionMap>(f, "moOptions")[MainOptionMap.CREATEDIR] = "%A\\%L/%Y %T";
+			Harness.Get<OptionMap>(f, "moOptions")[MainOptionMap.OUTPUTFORMAT] = "%A\\%L/%Y %T";
 			Harness.Get<TextBox>(f, "moArtistName").Text = "AC/DC";
 			Harness.Get<TextBox>(f, "moAlbumYear").Text = "..";
 			Harness.Tracks(f).Items[0].Text = "What? {\"Now\"}";

@@ -93,10 +93,10 @@ public class ProgramTests
 			OptionMap loOptions = Harness.Get<OptionMap>(loForm, "moOptions");
 			Harness.OnDialog(delegate(Form d) { Field(d, "Output Format").Text = "%A\\%T"; Harness.Press(d, "OK"); });
 			Harness.Click(loForm, "SetOptions");
-			Assert.Equal("%A\\%T", loOptions[MainOptionMap.CREATEDIR]);
+			Assert.Equal("%A\\%T", loOptions[MainOptionMap.OUTPUTFORMAT]);
 			Harness.OnDialog(delegate(Form d) { Field(d, "Output Format").Text = "%T"; Harness.Press(d, "Cancel"); });
 			Harness.Click(loForm, "SetOptions");
-			Assert.Equal("%A\\%T", loOptions[MainOptionMap.CREATEDIR]);
+			Assert.Equal("%A\\%T", loOptions[MainOptionMap.OUTPUTFORMAT]);
 		}
 		finally { Harness.Close(loForm); }
 	}
