@@ -339,7 +339,7 @@ public class RaptorForm : Form {
 			moCBDrives.Font = INFOFONT;
 			moOutputTypes.DropDownStyle = ComboBoxStyle.DropDownList;
 			moOutputTypes.Location = new System.Drawing.Point(77, 48);
-			moOutputTypes.Name = "moCBDrives";
+			moOutputTypes.Name = "moOutputTypes";
 			moOutputTypes.Size = new System.Drawing.Size(100, 21);
 			moOutputTypes.TabIndex = 2;
 			moOutputTypes.SelectedIndexChanged += new EventHandler(outputTypeChanged);
@@ -564,8 +564,8 @@ public class RaptorForm : Form {
 			// The entry looks like "Name (E:)"; the last space-separated word gives "(E:)", and
 			// stripping the brackets and colon leaves the drive letter.
 			String[] loDrive = moCBDrives.Text.Split(null);
-			String osDrive =  loDrive[loDrive.Length - 1].Replace("(","").Replace(":)","");
-            if (moDrive.Open(osDrive.ToCharArray()[0])) {
+			String lsDrive =  loDrive[loDrive.Length - 1].Replace("(","").Replace(":)","");
+            if (moDrive.Open(lsDrive.ToCharArray()[0])) {
 				moStatus.Text = "Reading TOC";
 				if (moDrive.Refresh()) {
 					if (moDrive.GetNumAudioTracks() < 1) {

@@ -22,13 +22,13 @@ namespace UI
 		{
 			moCompressionBox =  new GroupBox();
 
-			TrackBar moCompressionBar = new TrackBar();
-			moCompressionBar.Location = new Point(70,40);
-			moCompressionBar.Size = new Size(300,25);
-			moCompressionBar.Maximum = 4;
-			moCompressionBar.Minimum = 0;
-			moCompressionBar.TickFrequency = 1;
-			moCompressionBar.TickStyle = System.Windows.Forms.TickStyle.BottomRight;
+			TrackBar loCompressionBar = new TrackBar();
+			loCompressionBar.Location = new Point(70,40);
+			loCompressionBar.Size = new Size(300,25);
+			loCompressionBar.Maximum = 4;
+			loCompressionBar.Minimum = 0;
+			loCompressionBar.TickFrequency = 1;
+			loCompressionBar.TickStyle = System.Windows.Forms.TickStyle.BottomRight;
 
 			moCompressionBox.Location = new Point(10,10);
 			moCompressionBox.Name= "Compression Level";
@@ -41,14 +41,14 @@ namespace UI
 						  WindowUtil.CreateLabel(new System.Drawing.Point(215, 25), "2", new System.Drawing.Size(20,18), 1),
 						  WindowUtil.CreateLabel(new System.Drawing.Point(146, 25), "1", new System.Drawing.Size(20,18), 1),
 						  WindowUtil.CreateLabel(new System.Drawing.Point(78, 25), "0", new System.Drawing.Size(20,18), 1),
-						  moCompressionBar} );
+						  loCompressionBar} );
 			moControls = new Control[] {
 					  WindowUtil.CreateButton(new System.Drawing.Point(370, 120), "Cancel", new System.Drawing.Size(70,20), 5, new System.EventHandler(this.Cancel_Clicked)), 
 					  WindowUtil.CreateButton(new System.Drawing.Point(295, 120), "Default", new System.Drawing.Size(70,20), 5, new System.EventHandler(this.Default_Clicked)), 
 					  WindowUtil.CreateButton(new System.Drawing.Point(220, 120), "OK", new System.Drawing.Size(70, 20), 5, new System.EventHandler(this.OK_Clicked)),
 					 moCompressionBox};
 
-			moControlMapping[APEOptionMap.COMPRESSION] = moCompressionBar;
+			moControlMapping[APEOptionMap.COMPRESSION] = loCompressionBar;
 			base.InitializeComponent();
 			this.ClientSize = new System.Drawing.Size(450, 150); 
 		}

@@ -22,15 +22,15 @@ namespace UI
 		{
 			moCompressionBox =  new GroupBox();
 
-			TrackBar moCompressionBar = new TrackBar();
+			TrackBar loCompressionBar = new TrackBar();
 
 
-			moCompressionBar.Location = new Point(70,40);
-			moCompressionBar.Size = new Size(300,25);
-			moCompressionBar.Maximum = 8;
-			moCompressionBar.Minimum = 0;
-			moCompressionBar.TickFrequency = 1;
-			moCompressionBar.TickStyle = System.Windows.Forms.TickStyle.BottomRight;
+			loCompressionBar.Location = new Point(70,40);
+			loCompressionBar.Size = new Size(300,25);
+			loCompressionBar.Maximum = 8;
+			loCompressionBar.Minimum = 0;
+			loCompressionBar.TickFrequency = 1;
+			loCompressionBar.TickStyle = System.Windows.Forms.TickStyle.BottomRight;
 
 
 			moCompressionBox.Location = new Point(10,10);
@@ -48,14 +48,14 @@ namespace UI
 						  WindowUtil.CreateLabel(new System.Drawing.Point(145, 25), "2", new System.Drawing.Size(20,18), 1),
 						  WindowUtil.CreateLabel(new System.Drawing.Point(111, 25), "1", new System.Drawing.Size(20,18), 1),
 						  WindowUtil.CreateLabel(new System.Drawing.Point(78, 25), "0", new System.Drawing.Size(20,18), 1),
-						  moCompressionBar} );
+						  loCompressionBar} );
 			moControls = new Control[] {
 					  WindowUtil.CreateButton(new System.Drawing.Point(370, 120), "Cancel", new System.Drawing.Size(70,20), 5, new System.EventHandler(this.Cancel_Clicked)), 
 					  WindowUtil.CreateButton(new System.Drawing.Point(295, 120), "Default", new System.Drawing.Size(70,20), 5, new System.EventHandler(this.Default_Clicked)), 
 					  WindowUtil.CreateButton(new System.Drawing.Point(220, 120), "OK", new System.Drawing.Size(70, 20), 5, new System.EventHandler(this.OK_Clicked)),
 					 moCompressionBox};
 
-			moControlMapping[FLACOptionMap.COMPRESSION] = moCompressionBar;
+			moControlMapping[FLACOptionMap.COMPRESSION] = loCompressionBar;
 			base.InitializeComponent();
 			this.ClientSize = new System.Drawing.Size(450, 150); 
 		}

@@ -52,21 +52,21 @@ namespace UI
 			moCBR.Size			= new Size(15, 15);
 			moCBR.FlatStyle		= FlatStyle.System;
 
-			TrackBar					moBitRateValue				= new TrackBar();
-			moBitRateValue.Location	= new Point(15, 40);
-			moBitRateValue.Size		= new Size(400, 25);
-			moBitRateValue.Maximum	= 11;
-			moBitRateValue.Minimum	= 0;
-			moBitRateValue.TickFrequency	= 1;
-			moBitRateValue.TickStyle		= TickStyle.TopLeft;
+			TrackBar					loBitRateValue				= new TrackBar();
+			loBitRateValue.Location	= new Point(15, 40);
+			loBitRateValue.Size		= new Size(400, 25);
+			loBitRateValue.Maximum	= 11;
+			loBitRateValue.Minimum	= 0;
+			loBitRateValue.TickFrequency	= 1;
+			loBitRateValue.TickStyle		= TickStyle.TopLeft;
 
-			TrackBar					moQualityValue			= new TrackBar();
-			moQualityValue.Location	= new Point(85, 40);
-			moQualityValue.Size		= new Size(300, 25);
-			moQualityValue.Maximum	= 9;
-			moQualityValue.Minimum	= 0;
-			moQualityValue.TickFrequency	= 1;
-			moQualityValue.TickStyle		= TickStyle.TopLeft;
+			TrackBar					loQualityValue			= new TrackBar();
+			loQualityValue.Location	= new Point(85, 40);
+			loQualityValue.Size		= new Size(300, 25);
+			loQualityValue.Maximum	= 9;
+			loQualityValue.Minimum	= 0;
+			loQualityValue.TickFrequency	= 1;
+			loQualityValue.TickStyle		= TickStyle.TopLeft;
 
 			moEncoderValues			= 
 				WindowUtil.CreateComboBox(
@@ -152,7 +152,7 @@ namespace UI
 						  WindowUtil.CreateLabel(
 						  new Point(37, 90), "Restrict encoder to constant bitrate",
 						  new Size(235, 18), FlatStyle.Standard),
-						  moBitRateValue,
+						  loBitRateValue,
 						  moCBR
 						  } );
 
@@ -175,7 +175,7 @@ namespace UI
 								  WindowUtil.CreateLabel(
 								  new Point(22, 90), "Variable Bitrate Mode",
 								  new Size(145, 18), FlatStyle.Standard),
-								  moQualityValue,
+								  loQualityValue,
 								  moVBRQuality
 								  } );
 
@@ -201,8 +201,8 @@ namespace UI
 
 			moControlMapping[LossyOptionMap.TARGETBITRATE] = moBitrate;
 			moControlMapping[LossyOptionMap.TARGETQUALITY] = moQuality;
-			moControlMapping[LossyOptionMap.BITRATE] = moBitRateValue;
-			moControlMapping[LossyOptionMap.QUALITY] = moQualityValue;
+			moControlMapping[LossyOptionMap.BITRATE] = loBitRateValue;
+			moControlMapping[LossyOptionMap.QUALITY] = loQualityValue;
 			moControlMapping[LossyOptionMap.ENCODERQUALITY] = moEncoderValues;
 			moControlMapping[LossyOptionMap.VBR_MODE] = moVBRQuality;
 			moControlMapping[LossyOptionMap.RESTRICTCBR] = moCBR;

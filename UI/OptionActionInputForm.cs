@@ -29,20 +29,20 @@ namespace UI
 				FlatStyle.Flat);
 			oOutputNote.Font	= new System.Drawing.Font("Verdana", (float)7.5, System.Drawing.FontStyle.Italic);
 
-			CheckBox moPromptCopyPermission = new CheckBox();
-			moPromptCopyPermission.Location = new System.Drawing.Point(140, 20);
-			moPromptCopyPermission.Size = new System.Drawing.Size(15, 15);
-			moPromptCopyPermission.FlatStyle = FlatStyle.System;
+			CheckBox loQueryCDDB = new CheckBox();
+			loQueryCDDB.Location = new System.Drawing.Point(140, 20);
+			loQueryCDDB.Size = new System.Drawing.Size(15, 15);
+			loQueryCDDB.FlatStyle = FlatStyle.System;
 
 			moControlMapping.Add(MainOptionMap.QUERYCDDB,
-				moPromptCopyPermission);
+				loQueryCDDB);
 			moControlMapping.Add(MainOptionMap.OUTDIR,
 				WindowUtil.CreateTextBox(
 				new System.Drawing.Point(140, 20), "Output Directory",
 				new System.Drawing.Size(200, 16), FlatStyle.Flat));
 			moControlMapping.Add(MainOptionMap.WEBADDR,
 				WindowUtil.CreateTextBox(
-				new System.Drawing.Point(140, 48), "Output Directory",
+				new System.Drawing.Point(140, 48), "Default CDDB Server",
 				new System.Drawing.Size(200, 16), FlatStyle.Flat));
 			moControlMapping.Add(MainOptionMap.OUTPUTFORMAT,
 				WindowUtil.CreateTextBox(

@@ -21,14 +21,14 @@ namespace RaptorAudio.ape
         {
             moID3Tag = foID3Tag;
             msFileName = fsFileName;
-            ape_audio_info foSettings;
-            foSettings.channels = 2;
-            foSettings.bitsPerSample = 16;
-            foSettings.sampleRate = 44100;
-            foSettings.compressionLevel = getCompressionLevel(foOptions);
+            ape_audio_info loSettings;
+            loSettings.channels = 2;
+            loSettings.bitsPerSample = 16;
+            loSettings.sampleRate = 44100;
+            loSettings.compressionLevel = getCompressionLevel(foOptions);
 
             // A zero handle makes Write and Close skip every encoder call.
-            moEncoder = ape_encDll.APE_encoder_init(Encoding.Unicode.GetBytes(fsFileName + "\0"), foSettings);
+            moEncoder = ape_encDll.APE_encoder_init(Encoding.Unicode.GetBytes(fsFileName + "\0"), loSettings);
         }
 
         public override void Close(bool fboolCancel)
@@ -64,15 +64,15 @@ namespace RaptorAudio.ape
         private void createTags()
         {
             // Tags are written by file name after encoding, never through the encoder handle.
-            IntPtr foTag = ape_encDll.APE_tagwriter_init(Encoding.Unicode.GetBytes(msFileName + "\0"));
+            IntPtr loTag = ape_encDll.APE_tagwriter_init(Encoding.Unicode.GetBytes(msFileName + "\0"));
 
             //add fields
-            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_TITLE + "\0"), Encoding.Unicode.GetBytes(moID3Tag.Title + "\0")); 
-            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ARTIST + "\0"), Encoding.Unicode.GetBytes(moID3Tag.Artist + "\0"));
-            ape_encDll.APE_add_tag(foTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ALBUM + "\0"),  Encoding.Unicode.GetBytes(moID3Tag.Album + "\0"));
+            ape_encDll.APE_add_tag(loTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_TITLE + "\0"), Encoding.Unicode.GetBytes(moID3Tag.Title + "\0")); 
+            ape_encDll.APE_add_tag(loTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ARTIST + "\0"), Encoding.Unicode.GetBytes(moID3Tag.Artist + "\0"));
+            ape_encDll.APE_add_tag(loTag, Encoding.Unicode.GetBytes(ape_encDll.APE_TAG_FIELD_ALBUM + "\0"),  Encoding.Unicode.GetBytes(moID3Tag.Album + "\0"));
 
             //finish writing
-            ape_encDll.APE_tagwriter_deinit(foTag);
+            ape_encDll.APE_tagwriter_deinit(loTag);
         }
 
         private int getCompressionLevel(UI.APEOptionMap foOptions)

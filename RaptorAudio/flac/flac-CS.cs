@@ -34,7 +34,7 @@ namespace RaptorAudio.flac
 		[DllImport("ogg_enc.dll")]
 		public static extern void FLAC_encoder_replaceHeader(IntPtr foEncoder, IntPtr foBuffer);
 		[DllImport("ogg_enc.dll")]
-		public static extern void FLAC_encode_chunk(IntPtr foEncoder, int[] foInBuffer, int fiNumBytes, IntPtr foBuffer);
+		public static extern void FLAC_encode_chunk(IntPtr foEncoder, int[] foInBuffer, int fiNumSamples, IntPtr foBuffer);
 		
 		//copies the encoded bytes out of the pinned native buffer
 		public static byte[] getEncodedBuffer( GCHandle foHandle )
@@ -121,14 +121,14 @@ namespace RaptorAudio.flac
 
 		private void createTags ( ID3v2 foTag )
 		{
-			string lsTmp = "TITLE="+foTag.Title;
-			string lsTmp2 = "ARTIST="+foTag.Artist;
-			string lsTmp3 = "ALBUM="+foTag.Album;
+			string lsTitle = "TITLE="+foTag.Title;
+			string lsArtist = "ARTIST="+foTag.Artist;
+			string lsAlbum = "ALBUM="+foTag.Album;
 
 			// Each tag is KEY=value, passed with its character length.
-			flac_encDll.FLAC_encoder_add_tag ( moEncoder, lsTmp, lsTmp.Length );
-			flac_encDll.FLAC_encoder_add_tag ( moEncoder, lsTmp2, lsTmp2.Length );
-			flac_encDll.FLAC_encoder_add_tag ( moEncoder, lsTmp3, lsTmp3.Length );
+			flac_encDll.FLAC_encoder_add_tag ( moEncoder, lsTitle, lsTitle.Length );
+			flac_encDll.FLAC_encoder_add_tag ( moEncoder, lsArtist, lsArtist.Length );
+			flac_encDll.FLAC_encoder_add_tag ( moEncoder, lsAlbum, lsAlbum.Length );
 		
 		}
 	}
