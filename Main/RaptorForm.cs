@@ -1169,12 +1169,12 @@ public class RaptorForm : Form {
 
     private void ChangeVolume(object foSender, EventArgs foEventArgs) {
         if (moPlayer != null && mboolIsValidCD)
-            moPlayer.SetVolume((int)moVolume.Value);
+            moPlayer.SetVolume(moVolume.Value);
     }
     
     private void SetTrackPosition(object foSender, EventArgs foEventArgs) {
     	if (moPlayer != null && mboolIsValidCD && !mboolUpdateTime)
-			PlayTrack((int)moTrackPos.Value);
+			PlayTrack(moTrackPos.Value);
     }
     
     private void queryCDDBClick(){
@@ -1192,21 +1192,19 @@ public class RaptorForm : Form {
 		String lsQuery;
 		try{
 			lsQuery = moDrive.GetCDDBQuery();
-		}catch(Exception e){
+		}catch(Exception){
 			mboolFailedCDDB = true;
-			String lsMessage = e.Message;
 			moStatus.Text = "Unable to query CDDB";
 			return 0;
 		}
 		
-		QueryResult loResult = default(QueryResult);
-		QueryResultCollection loCollection = default(QueryResultCollection);
+		QueryResult loResult = null;
+		QueryResultCollection loCollection = null;
 		String lsCode = String.Empty;
 		try{
 			lsCode = loHelper.Query(lsQuery, ref loResult, ref loCollection);
-		}catch(Exception e){
+		}catch(Exception){
 			mboolFailedCDDB = true;
-			String lsMessage = e.Message;
 			moStatus.Text = "Unable to query CDDB";
 			return 0;
 		}
@@ -1220,7 +1218,7 @@ public class RaptorForm : Form {
 			moStatus.Text = "Unable to query CDDB";
 			return 0;
 		}
-		CDEntry loEntry = default(CDEntry);
+		CDEntry loEntry = null;
 		// Code 210 brings the entry; a failed or refused read counts as a failed query.
 		try{
 			lsCode = loHelper.Read(loResult, ref loEntry);

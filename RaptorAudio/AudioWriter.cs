@@ -52,9 +52,9 @@ namespace RaptorAudio
 		public WaveWriter(Stream foOutput, WaveFormat foFormat) : base(foOutput)
 		{
 			Write(new char[]{'R','I','F','F'});
-			Write((int)0);
+			Write(0);
 			Write(new char[]{'W','A','V','E','f','m','t',' '});
-			Write((int)16);
+			Write(16);
 			Write(foFormat.wFormatTag);
 			Write(foFormat.nChannels);
 			Write(foFormat.nSamplesPerSec);
@@ -62,7 +62,7 @@ namespace RaptorAudio
 			Write(foFormat.nBlockAlign);
 			Write(foFormat.wBitsPerSample);
 			Write(new char[]{'d','a','t','a'});
-			Write((int)0);
+			Write(0);
 		}
 
 		public override void Write(byte[] buffer, int index, int count)

@@ -38,7 +38,7 @@ namespace UI
 			}
 			catch (Exception oException)
 			{
-				MessageBox.Show(oException.Message.ToString());
+				MessageBox.Show(oException.Message);
 			}
 		}
 

@@ -82,7 +82,7 @@ namespace RaptorAudio.OggVorbis
 			{
 				//VBR
 				moAudio.mode = ogg_encDll.VBR;
-				float lfVal = (float)int.Parse ( (string)foOptionMap[LossyOptionMap.QUALITY] );
+				float lfVal = int.Parse ( (string)foOptionMap[LossyOptionMap.QUALITY] );
 				// Quality is a whole number scaled to tenths, so 5 becomes 0.5.
 				moAudio.modeValue = lfVal / 10;
 			}
