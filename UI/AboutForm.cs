@@ -4,6 +4,7 @@ using System.Reflection;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Diagnostics;
+using ProductInfo;
 
 namespace UI
 {
@@ -103,7 +104,7 @@ namespace UI
 				WindowUtil.CreateLabel(new System.Drawing.Point(52, 92), "Built on .NET 1.1 framework", new System.Drawing.Size(180, 22), 2),
 				moWebSite,
 				moEmail,
-				WindowUtil.CreateLabel(new System.Drawing.Point(52, 33), "Version 1.3", new System.Drawing.Size(100, 22), 1),
+				WindowUtil.CreateLabel(new System.Drawing.Point(52, 33), "Version " + RaptorInfo.Version, new System.Drawing.Size(100, 22), 1),
 				moTitle,
 				pictureBox1});
 
