@@ -9,7 +9,7 @@ using UI;
 using Xunit;
 
 /// <summary>
-/// Job 6: the disc information from a CDDB server, the stand-in run on a loopback port of this
+/// The disc information from a CDDB server, the stand-in run on a loopback port of this
 /// machine with entries the test writes for the disc in drive M.
 /// </summary>
 public class CddbTests : IDisposable

@@ -7,7 +7,7 @@ using RaptorAudio.CDDA;
 using Xunit;
 
 /// <summary>
-/// Jobs 3, 4, 5 and 11: the drive list, opening a disc, eject and load, a disc coming and going,
+/// The drive list, opening a disc, eject and load, a disc coming and going,
 /// and a track that cannot be read.
 /// </summary>
 public class DriveTests

@@ -14,7 +14,7 @@ using UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 7 to 10 and 14: extraction to each output type with its tags, the output path, cancel,
+/// Extraction to each output type with its tags, the output path, cancel,
 /// and the encoder settings of the Configure dialogs reaching the encoders.
 /// </summary>
 public class ExtractionTests

@@ -5,7 +5,7 @@ using UtilityLibrary.WinControls;
 using Xunit;
 
 /// <summary>
-/// Job 12: the player on drive N, whose tracks last 2, 3 and 40 seconds.
+/// The player on drive N, whose tracks last 2, 3 and 40 seconds.
 /// </summary>
 public class PlayerTests : IDisposable
 {

@@ -8,7 +8,7 @@ using UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 1, 2 and 13 to 17: the start, one instance, the settings kept in config.xml, the Options
+/// The start, one instance, the settings kept in config.xml, the Options
 /// and Configure dialogs, the help box, the About box and the track list's menu.
 /// </summary>
 public class ProgramTests
