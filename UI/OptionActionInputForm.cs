@@ -27,7 +27,7 @@ namespace UI
 				"Supports substitution. %A will be replaced with Artist. %Y represents year. %G is genre. %T is track name. %L is album name.",
 				new System.Drawing.Size(310, 50),
 				FlatStyle.Flat);
-			oOutputNote.Font	= new System.Drawing.Font("Verdana", (float)7.5, System.Drawing.FontStyle.Italic);
+			oOutputNote.Font	= new System.Drawing.Font("Verdana", 7.5f, System.Drawing.FontStyle.Italic);
 
 			CheckBox loQueryCDDB = new CheckBox();
 			loQueryCDDB.Location = new System.Drawing.Point(140, 20);
