@@ -117,6 +117,20 @@ namespace UI
 
 
 		/// <summary>
+		/// Shows the defaults from a new map of the same kind, so the shared map takes them
+		/// only on OK and keeps its own values if Cancel is pressed next.
+		/// </summary>
+		protected void SetDefaultControls()
+		{
+			OptionMap loOptions = moOptions;
+			moOptions = (OptionMap)Activator.CreateInstance(loOptions.GetType());
+			moOptions.SetDefaults();
+			SetControls();
+			moOptions = loOptions;
+		}
+
+
+		/// <summary>
 		/// This is the reverse of SetControls. bool.ToString writes "True"/"False", which
 		/// SetControls reads back without regard to case.
 		/// </summary>

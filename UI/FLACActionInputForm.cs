@@ -72,17 +72,9 @@ namespace UI
 			this.Close();
 		}
 
-		/// <summary>
-		/// The defaults are shown from a new map of the same kind, so the shared map takes them
-		/// only on OK and keeps its own values if Cancel is pressed next.
-		/// </summary>
 		protected void Default_Clicked(object foSender, EventArgs foEventArgs)
 		{
-			OptionMap loOptions = moOptions;
-			moOptions = (OptionMap)Activator.CreateInstance(loOptions.GetType());
-			moOptions.SetDefaults();
-			this.SetControls();
-			moOptions = loOptions;
+			this.SetDefaultControls();
 		}
 
 	}
